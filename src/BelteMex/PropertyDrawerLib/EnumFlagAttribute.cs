@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace BelteMex.PropertyDrawerLib
+{
+    public class EnumFlagAttribute : PropertyAttribute
+    {
+        public string enumName;
+
+        public EnumFlagAttribute() { }
+
+        public EnumFlagAttribute(string name)
+        {
+            enumName = name;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+namespace SLua
+{
+	public class DoNotToLuaAttribute: Attribute
+	{
+		public DoNotToLuaAttribute()
+		{
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+namespace SLua
+{
+    public class DoToLuaAttribute : Attribute
+    {
+        public DoToLuaAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+namespace SLua
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class IgnoreBaseAttribute : Attribute
+    {
+        public IgnoreBaseAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace SLua
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public class StaticExportAttribute : Attribute
+    {
+        public StaticExportAttribute() { }
+    }
+}
