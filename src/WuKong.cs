@@ -873,7 +873,7 @@ public class WuKong : MonoBehaviour {
 		WukongAnim.SetTrigger("Washa");
 	}
 
-	private static Vector3[] PathControlPointGenerator(Vector3[] path) {
+	public static Vector3[] PathControlPointGenerator(Vector3[] path) {
 		Vector3[] suppliedPath;
 		Vector3[] vector3s;
 

@@ -29,7 +29,7 @@ namespace BelteMex
             {
                 exceptionFlag = true;
             }
-            if (exceptionFlag)
+            if (exceptionFlag || intent == null)
             {
                 return false;   // Can't Find Application
             }

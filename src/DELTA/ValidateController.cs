@@ -9,7 +9,6 @@ using DELTA;
 using Common;
 using System.IO;
 using QRCode;
-using Common.Formatter;
 using System.Globalization;
 using Common.Cryptography;
 using BelteMex.PropertyDrawerLib;
@@ -226,7 +225,7 @@ namespace DELTA
 
         bool Func_Step_B()
         {
-            return ActionFlag == ControlFlag.ConnectResponse || ActionFlag == ControlFlag.ConnectError;
+            return ActionFlag == ControlFlag.ConnectResponse || ActionFlag == ControlFlag.ConnectError || ActionFlag == ControlFlag.ConnectDataError;
         }
 
         bool Func_Step_C()
@@ -884,7 +883,7 @@ namespace DELTA
             }
             else if (AutoStart)
             {
-                StartCoroutine(StartValiate());
+                StartCoroutine(Application.platform == RuntimePlatform.IPhonePlayer ? StartValiate_IOS() : StartValiate());
             }
         }
 

@@ -1,0 +1,9 @@
+namespace BelteMex.Tween
+{
+    public enum LoopType
+    {
+        None,
+        Loop,
+        PingPong
+    }
+}

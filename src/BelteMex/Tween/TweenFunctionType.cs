@@ -1,0 +1,11 @@
+namespace BelteMex.Tween
+{
+    public enum TweenFunctionType
+    {
+        linear,
+        easeInBack,
+        easeOutBack,
+        easeOutCubic,
+        easeInOutQuad
+    }
+}
