@@ -30,6 +30,7 @@ namespace Example
                 reader.Start();
                 Host.Paced = true;
                 Host.Start(args.Length > 0 ? int.Parse(args[0]) : 0);
+                Host.Frame(); // the scene's first frame (its Start) comes before any input
                 while (!Player.HasQuit && !lines.IsCompleted)
                 {
                     string line;

@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public class Component : Object
     {
-        internal GameObject go;
+        internal GameObject go { get; set; }
 
         public GameObject gameObject
         {
@@ -60,7 +60,9 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool awoken, started;
+        internal bool awoken { get; set; }
+
+        internal bool started { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {

@@ -7,7 +7,8 @@ namespace UnityEngine
     public class Object
     {
         string objectName = "";
-        internal bool destroyed;
+        // Engine state as properties, not fields: no reflection over a script's fields sees it (as AppUtility.CopyComponent's).
+        internal bool destroyed { get; set; }
 
         public string name
         {

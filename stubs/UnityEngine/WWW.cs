@@ -13,6 +13,7 @@ namespace UnityEngine
         private const string Forbidden = "@&;:<>=?\"'/\\!#%+$,{}|^[]`";
 
         private readonly HttpWebRequest request;
+        private readonly int frame = Time.frame;
         private volatile bool done;
         private string errorText;
         private string body = "";
@@ -54,24 +55,25 @@ namespace UnityEngine
             ThreadPool.QueueUserWorkItem(state => Run(postData));
         }
 
+        // As Unity's, never done in the frame it was made: a reply can't reach a coroutine before its caller goes on.
         public bool isDone
         {
-            get { return done; }
+            get { return done && Time.frame > frame; }
         }
 
         public string error
         {
-            get { return done ? errorText : null; }
+            get { return isDone ? errorText : null; }
         }
 
         public string text
         {
-            get { return done ? body : ""; }
+            get { return isDone ? body : ""; }
         }
 
         public override bool keepWaiting
         {
-            get { return !done; }
+            get { return !isDone; }
         }
 
         public void Dispose()

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+    public class RecordTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "record-" + Guid.NewGuid().ToString("N"));
+
+        public RecordTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        // J12: the record comes back from its XML file (SaveRecord writes "AA" into every s).
+        [Fact]
+        public void SaveThenLoad_GivesTheRecordBack()
+        {
+            string file = Path.Combine(folder, "game.xml");
+            GameRecord record = new GameRecord();
+            record.ID[0] = 3;
+            record.ID[9] = 42;
+            GameRecord.SaveRecord(record, file);
+
+            GameRecord loaded = GameRecord.LoadRecord(file);
+
+            Assert.Equal(record.ID, loaded.ID);
+            Assert.All(loaded.s, s => Assert.Equal("AA", s));
+        }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData("not xml <GameRecord")]
+        public void Load_MissingOrUnreadableFile_IsNull(string content)
+        {
+            string file = Path.Combine(folder, "game.xml");
+            if (content != null)
+            {
+                File.WriteAllText(file, content);
+            }
+            Assert.Null(GameRecord.LoadRecord(file));
+        }
+    }
+}
