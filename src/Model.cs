@@ -104,6 +104,7 @@ public class Model : MonoBehaviour {
         SeaAnim.SetTrigger("oil");
     }
     public void Tidal_ToNight() {
+        IsNight = true;
         SeaAnim.SetTrigger("changeNight");
         tp = TweenParameterExtension.StartTween(this, 1.2f, (obj, t, runstate) => {
             SeaBone.localPosition = Vector3.Lerp(SeaPos[0], SeaPos[1], t);

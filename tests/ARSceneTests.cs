@@ -167,6 +167,13 @@ namespace Tests
             Assert.Equal(mark ? "" : menu.Scripts[st], menu.TalkText.text.TrimEnd('_'));
             Assert.Equal(mark ? null : "Aside" + st, menu.AsideAudio.clip == null ? null : menu.AsideAudio.clip.name);
             Assert.True(menu.BtnSw[st].On);
+            if (st != 2) return;
+            // Another energy ends the tidal night: the sea and Target2 go back to morning.
+            Assert.Equal(1.7f, wukong.WukonTraget[2].localPosition.y, 3);
+            Run("click Btn0", "wait 8");
+            Assert.Equal("changeNight ChangeLight", string.Join(" ", model.SeaAnim.Triggers));
+            Assert.Equal(0.3f, model.SeaBone.localPosition.y, 3);
+            Assert.Equal(0.5f, wukong.WukonTraget[2].localPosition.y, 3);
         }
 
         // The chosen button lights up (icon pulses, back fades in); the one before goes off, its icon reset by ObjectCommand.

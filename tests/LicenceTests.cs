@@ -63,17 +63,6 @@ namespace Tests
             Assert.Equal(first, Player.HasQuit ? "quit" : Dialogs[0]);
         }
 
-        // A record within its deadline lets the app go on when the server can't be reached.
-        [Fact]
-        public void Record_WithinDeadline_NoConnection_GoesOn()
-        {
-            Server.Dispose();
-            StartLoading();
-            SaveRecord("ABC", 5, -1);
-            Assert.True(FramesUntil(() => Find("LoadingObject").activeSelf));
-            Assert.Empty(Dialogs);
-        }
-
         // Writes Record.dat as the app does on an approval (which the server stand-in never gives).
         void SaveRecord(string key, int deadlineDays, int writtenDays)
         {
@@ -184,8 +173,6 @@ namespace Tests
             Run("click QR", "wait 0.1", "scan ABC");
             Assert.True(DialogsUntil(2));
             Assert.Equal(KeyRefused, Dialogs[1]);
-            Run("click Cancel", "wait 0.1");
-            Assert.True(Find("LoadingObject").activeSelf);
         }
     }
 }

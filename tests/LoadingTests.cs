@@ -8,7 +8,7 @@ namespace Tests
     // J3, J4: scene 0's LoadingSence (and the AR scene's Control for escape).
     public class LoadingTests : SceneTest
     {
-        // LoadSec as Valid_Finish calls it (the licence check itself can't pass here).
+        // The job's own entry, LoadSec (the licence check itself can't pass here).
         [Fact]
         public void J3_LoadSecFillsTheBar_CoversAndLoadsTheARScene()
         {
@@ -16,7 +16,7 @@ namespace Tests
             Image bar = Get<Image>("LoadPanel");
             Text percent = Get<Text>("Percent");
             CanvasGroup cover = Get<CanvasGroup>("BlackCover");
-            Check.Valid_Finish.Invoke();
+            Get<LoadingSence>("Loading").LoadSec();
             Assert.True(Find("LoadingObject").activeSelf);
             float last = 0;
             bool rising = true;

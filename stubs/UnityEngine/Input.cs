@@ -50,7 +50,6 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> released = new HashSet<KeyCode>();
         static bool mouseHeld, mousePressed, mouseReleased;
         static Vector3 mouse;
@@ -65,19 +64,9 @@ namespace UnityEngine
             return held.Contains(key);
         }
 
-        public static bool GetKeyDown(KeyCode key)
-        {
-            return pressed.Contains(key);
-        }
-
         public static bool GetKeyUp(KeyCode key)
         {
             return released.Contains(key);
-        }
-
-        public static bool GetMouseButton(int button)
-        {
-            return button == 0 && mouseHeld;
         }
 
         public static bool GetMouseButtonDown(int button)
@@ -107,11 +96,11 @@ namespace UnityEngine
 
         internal static void SetKey(KeyCode key, bool down)
         {
-            if (down && held.Add(key))
+            if (down)
             {
-                pressed.Add(key);
+                held.Add(key);
             }
-            else if (!down && held.Remove(key))
+            else if (held.Remove(key))
             {
                 released.Add(key);
             }
@@ -127,7 +116,6 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
-            pressed.Clear();
             released.Clear();
             mousePressed = false;
             mouseReleased = false;

@@ -95,11 +95,6 @@ namespace UnityEngine
             get { return rotation * Vector3.right; }
         }
 
-        public int childCount
-        {
-            get { return children.Count; }
-        }
-
         public Transform GetChild(int index)
         {
             return children[index];

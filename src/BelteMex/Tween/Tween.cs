@@ -15,7 +15,7 @@ namespace BelteMex.Tween
 
     public class Tween : MonoBehaviour
     {
-        public float Duration = 1f, Delay;
+        public float Duration = 1f;
         public TweenFunctionType CurveType;
         public LoopType Loop;
         public TweenTarget[] Targets;
@@ -30,7 +30,7 @@ namespace BelteMex.Tween
         public void StartTween()
         {
             StopTween();
-            tp = new TweenParameter(this, Duration, Apply, CurveType, null, Delay, Loop, 0f, 1f);
+            tp = new TweenParameter(this, Duration, Apply, CurveType, null, 0f, Loop, 0f, 1f);
             tp.StartTween();
         }
 
