@@ -93,17 +93,17 @@ public class Control : MonoBehaviour {
             Vector2[] touchPos = new Vector2[2];
             Vector2[] StartPos = new Vector2[2];
             for (int i = 0; i < 2; i++) {
+                touchPos[i] = Input.GetTouch(i).position / ARCamera.pixelHeight * 800;
                 if (Input.GetTouch(i).phase == TouchPhase.Began) {
                     StartPos[i] = Input.GetTouch(i).position / ARCamera.pixelHeight * 800;
-                    if (i == 1) touchdist = Vector2.Distance(StartPos[0], StartPos[1]);
+                    if (i == 1) touchdist = Vector2.Distance(touchPos[0], StartPos[1]);
                     StartValue = -CardObjcet.localPosition.y;
                     Debug.Log("StartValue: " + StartValue);
                 }
                 if (Input.GetTouch(i).phase == TouchPhase.Ended) break;
                 if (Input.GetTouch(i).phase == TouchPhase.Moved) {
                     deltaPos[i] = Input.GetTouch(i).deltaPosition / ARCamera.pixelHeight * 800;
-                    touchPos[i] = Input.GetTouch(i).position / ARCamera.pixelHeight * 800;
-                    if (i == 1) {
+                    if (i == 1 && touchdist > 0) {
                         float nowDist = Vector2.Distance(touchPos[0], touchPos[1]);
                         Sc = StartValue * (nowDist / touchdist);
                         Sc = Mathf.Clamp(Sc, 1, 15);

@@ -32,7 +32,7 @@ public class GameRecord {
         System.IO.StreamWriter sw = new System.IO.StreamWriter(filePath);
         XmlSerializer serializer = new XmlSerializer(typeof(GameRecord));
         for(int i = 0; i < record.s.Length; i++) {
-            record.s[i] = "AA";
+            if (record.s[i] == null) record.s[i] = "AA";
         }
         serializer.Serialize(sw, record);
         sw.Close();

@@ -372,8 +372,7 @@ public class Windown : MonoBehaviour
 
     public void WindowCloesing()
     {
-        StopCoroutine(PageAnimIE);
-        PageAnimIE = null;
+        StartCoroutine(CloesingIE());
     }
 
     public IEnumerator CloesingIE()

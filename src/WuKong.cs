@@ -92,6 +92,10 @@ public class WuKong : MonoBehaviour {
 		Transfiguration.Stop();
 		Transfiguration.Clear();
 		SunFlow.startSize = 7;
+		foreach (var P in SolarPart) {
+			P.Stop();
+			P.Clear();
+		}
 		WukongAnim.SetTrigger("fly");
 
 		if (Model.Exclamation.gameObject.activeSelf) {
@@ -269,7 +273,7 @@ public class WuKong : MonoBehaviour {
 		}
 
 		if (!LPath) {
-			if (oldst == 7) {
+			if (oldst == 7 && st != 7) {
 				float val = 0;
 				for (int i = 1; i < AirCont + 1; i++) {
 					val = (float) i / (AirCont + 1);
@@ -285,7 +289,7 @@ public class WuKong : MonoBehaviour {
 
 					path[MineCont + i].localPosition = NowPos;
 				}
-			} else if (oldst == 4) {
+			} else if (oldst == 4 && st != 4) {
 				float val = 0;
 				for (int i = 1; i < AirCont + 1; i++) {
 					val = (float) i / (AirCont + 1);
@@ -494,7 +498,7 @@ public class WuKong : MonoBehaviour {
 		
 		
 		if (!LPath) {
-			if (oldst == 7) {
+			if (oldst == 7 && st != 7) {
 				float val = 0;
 				for (int i = 0; i < path_1.Length - MineCont- 1; i++) {
 					val = (float) i / (path_1.Length);
@@ -504,7 +508,7 @@ public class WuKong : MonoBehaviour {
 					NowPos.y = 5;
 					path_1[MineCont + 1 + i].localPosition = NowPos;
 				}
-			} else if (oldst == 4) {
+			} else if (oldst == 4 && st != 4) {
 				float val = 0;
 				for (int i = 0; i < path_1.Length - GasCont- 1; i++) {
 					val = (float) i / (path_1.Length);

@@ -135,6 +135,20 @@ namespace Tests
             Assert.Equal(path, newMoving ? Names(wukong.path_1) + " | " + Names(wukong.path_2) : Names(wukong.path));
         }
 
+        // Sent again to where he stands (the mine or the gas field), Wukong leaves their waypoints where they are.
+        [Theory]
+        [InlineData(7)]
+        [InlineData(4)]
+        public void WukongMove_ToWhereHeStands_KeepsTheMineAndGasWaypoints(int st)
+        {
+            StartAR("card " + st, "wait 6");
+            Vector3[] waypoints = wukong.MinePath.Concat(wukong.GasPath).Select(t => t.localPosition).ToArray();
+            wukong.NewMoveingOP = false;
+            wukong.WukonMove(st);
+            Run("wait 1");
+            Assert.Equal(waypoints, wukong.MinePath.Concat(wukong.GasPath).Select(t => t.localPosition));
+        }
+
         // What each energy does once Wukong is there; the model turns its side to the front; 2, 3, 5, 6 close the talk
         // and show the exclamation mark instead.
         [Theory]
@@ -238,6 +252,13 @@ namespace Tests
             Assert.Equal(0f, window.WindowCG.alpha);
             Assert.False(window.WindowCG.blocksRaycasts);
             Assert.False(window.AudioSource.isPlaying);
+            // The window's own close closes it too.
+            menu.PopWindow(5);
+            Run("wait 3");
+            window.WindowCloesing();
+            Run("wait 2");
+            Assert.False(menu.WindowIsShow);
+            Assert.Equal(0f, window.WindowCG.alpha);
         }
 
         // One finger turns the model; a pinch zooms by the fingers' spread, held to 1..15.
@@ -254,8 +275,18 @@ namespace Tests
             Assert.Equal(-3f, control.CardObjcet.localPosition.y, 1);
             Run("pinch 10 300", "wait 2");
             Assert.Equal(15f, control.Sc);
-            Run("pinch 300 10");
+            Run("pinch 300 10", "wait 2");
             Assert.Equal(1f, control.Sc);
+            // A second finger that comes later, and then moves alone, zooms by its spread from the first.
+            Touch first = new Touch { position = new Vector2(600, 360), phase = TouchPhase.Began };
+            Player.Touches = new[] { first };
+            Host.Frame();
+            first.phase = TouchPhase.Stationary;
+            Player.Touches = new[] { first, new Touch { fingerId = 1, position = new Vector2(700, 360), phase = TouchPhase.Began } };
+            Host.Frame();
+            Player.Touches = new[] { first, new Touch { fingerId = 1, position = new Vector2(900, 360), phase = TouchPhase.Moved } };
+            Host.Frame();
+            Assert.Equal(3f, control.Sc, 2);
         }
 
         // While Wukong works at 2, 3, 5 or 6 touch does nothing.

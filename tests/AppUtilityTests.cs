@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BelteMex;
 using UnityEngine;
 using Xunit;
@@ -110,6 +111,9 @@ namespace Tests
         {
             public float Speed;
             public Transform Target;
+            public string Title;
+            public int[] Steps;
+            public List<string> Names;
             private int hidden;
 
             public int Hidden
@@ -136,10 +140,18 @@ namespace Tests
             source.Speed = 2;
             source.Target = source.transform;
             source.Hide(7);
+            source.Title = "Wukong";
+            source.Steps = new[] { 1, 2 };
+            source.Names = new List<string> { "Solar" };
             source.enabled = false;
 
             Settings copy = AppUtility.CopyComponent(source, other);
             Assert.Equal(new object[] { 2f, source.transform, 0, true }, new object[] { copy.Speed, copy.Target, copy.Hidden, copy.enabled });
+            Assert.Equal("Wukong", copy.Title);
+            Assert.Equal(source.Steps, copy.Steps);
+            Assert.NotSame(source.Steps, copy.Steps);
+            Assert.Equal(source.Names, copy.Names);
+            Assert.NotSame(source.Names, copy.Names);
             Assert.Same(copy, AppUtility.CopyComponent(source, other, true, true));
             Assert.Equal(new object[] { 7, false, other }, new object[] { copy.Hidden, copy.enabled, copy.gameObject });
             Assert.NotSame(source, AppUtility.CopyComponent(source, source.gameObject));

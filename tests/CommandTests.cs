@@ -98,7 +98,7 @@ namespace Tests
             Assert.Null(dynamic.Invoke());
             ArgType[] types = { ArgType.Integer, ArgType.String, ArgType.Boolean, ArgType.Float, ArgType.Vector2, ArgType.Vector3, ArgType.Vector4, ArgType.Color };
             object[] defaults = Array.ConvertAll(types, t => new SingleReturnEntry { ReturnType = t }.Invoke());
-            Assert.Equal(new object[] { 0, "", false, 0f, Vector2.zero, Vector3.zero, null, null }, defaults);
+            Assert.Equal(new object[] { 0, "", false, 0f, Vector2.zero, Vector3.zero, new Vector4(), new Color() }, defaults);
         }
 
         [Fact]

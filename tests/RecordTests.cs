@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -18,7 +19,7 @@ namespace Tests
             Directory.Delete(folder, true);
         }
 
-        // J12: the record comes back from its XML file (SaveRecord writes "AA" into every s).
+        // J12: the record comes back from its XML file (SaveRecord writes "AA" into every s left empty).
         [Fact]
         public void SaveThenLoad_GivesTheRecordBack()
         {
@@ -26,12 +27,14 @@ namespace Tests
             GameRecord record = new GameRecord();
             record.ID[0] = 3;
             record.ID[9] = 42;
+            record.s[1] = "Solar";
             GameRecord.SaveRecord(record, file);
 
             GameRecord loaded = GameRecord.LoadRecord(file);
 
             Assert.Equal(record.ID, loaded.ID);
-            Assert.All(loaded.s, s => Assert.Equal("AA", s));
+            Assert.Equal("Solar", loaded.s[1]);
+            Assert.All(loaded.s.Where((s, i) => i != 1), s => Assert.Equal("AA", s));
         }
 
         [Theory]

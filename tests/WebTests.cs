@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -162,6 +163,20 @@ namespace Tests
             Assert.Equal(new Dictionary<string, object> { { "a", new List<object> { 0.0, -0.15, "é/" } } }, back);
             Assert.False(new JSON_CollectionBuilder().JsonEncode(new List<object> { 1, new object() }, out json));
             Assert.Equal("", json);
+            Assert.False(new JSON_CollectionBuilder().JsonEncode(new List<object> { 'c', DateTime.Now }, out json));
+            // A vector reads back as an object whatever the device's decimal separator.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True(new JSON_CollectionBuilder().JsonEncode(new List<object> { new Vector3(1.5f, -2, 0.25f) }, out json));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.True(new JSON_CollectionParser(100).JsonDecode(json, out back));
+            Assert.Equal(new List<object> { new Dictionary<string, object> { { "x", 1.5 }, { "y", -2.0 }, { "z", 0.25 } } }, back);
         }
 
         [Theory]

@@ -188,9 +188,14 @@ namespace BelteMex
             foreach (FieldInfo field in fields)
             {
                 Type fieldType = field.FieldType;
-                if (fieldType == typeof(UnityEngine.Object) || fieldType.IsSubclassOf(typeof(UnityEngine.Object)) || fieldType.IsValueType)
+                if (fieldType == typeof(UnityEngine.Object) || fieldType.IsSubclassOf(typeof(UnityEngine.Object)) || fieldType.IsValueType || fieldType == typeof(string))
                 {
                     field.SetValue(copy, field.GetValue(original));
+                }
+                else if (fieldType.IsArray || fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    object list = field.GetValue(original);
+                    field.SetValue(copy, list == null ? null : fieldType.IsArray ? ((Array)list).Clone() : Activator.CreateInstance(fieldType, list));
                 }
             }
             if (copyProperties)
@@ -213,7 +218,7 @@ namespace BelteMex
             Stack<char> temp = new Stack<char>();
             for (int i = input.Length - 1; i >= 0; --i)
             {
-                if (!Char.IsNumber(input[i]))
+                if (input[i] < '0' || input[i] > '9')
                     break;
                 temp.Push(input[i]);
             }

@@ -51,25 +51,25 @@ namespace BelteMex.Network {
             }
             else if (value is Vector2) {
                 Vector2 v = (Vector2)value;
-                builder.Append("{x:" + v.x + ",y:" + v.y + "}");
+                builder.Append(string.Format(CultureInfo.InvariantCulture, "{{\"x\":{0},\"y\":{1}}}", v.x, v.y));
             }
             else if (value is Vector3) {
                 Vector3 v = (Vector3)value;
-                builder.Append("{x:" + v.x + ",y:" + v.y + ",z:" + v.z + "}");
+                builder.Append(string.Format(CultureInfo.InvariantCulture, "{{\"x\":{0},\"y\":{1},\"z\":{2}}}", v.x, v.y, v.z));
             }
             else if (value is Vector4) {
                 Vector4 v = (Vector4)value;
-                builder.Append("{x:" + v.x + ",y:" + v.y + ",z:" + v.z + ",w:" + v.w + "}");
+                builder.Append(string.Format(CultureInfo.InvariantCulture, "{{\"x\":{0},\"y\":{1},\"z\":{2},\"w\":{3}}}", v.x, v.y, v.z, v.w));
             }
             else if (value is Quaternion) {
                 Quaternion q = (Quaternion)value;
-                builder.Append("{x:" + q.x + ",y:" + q.y + ",z:" + q.z + ",w:" + q.w + "}");
+                builder.Append(string.Format(CultureInfo.InvariantCulture, "{{\"x\":{0},\"y\":{1},\"z\":{2},\"w\":{3}}}", q.x, q.y, q.z, q.w));
             }
             else if (value is Rect) {
                 Rect r = (Rect)value;
-                builder.Append("{x:" + r.x + ",y:" + r.y + ",width:" + r.width + ",height:" + r.height + "}");
+                builder.Append(string.Format(CultureInfo.InvariantCulture, "{{\"x\":{0},\"y\":{1},\"width\":{2},\"height\":{3}}}", r.x, r.y, r.width, r.height));
             }
-            else if (value is ValueType && Type.GetTypeCode(value.GetType()) > TypeCode.Object) {
+            else if (value is ValueType && Type.GetTypeCode(value.GetType()) > TypeCode.Char && Type.GetTypeCode(value.GetType()) < TypeCode.DateTime) {
                 success = SerializeNumber(Convert.ToDouble(value));
             }
             else if (value == null) {

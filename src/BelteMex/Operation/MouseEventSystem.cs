@@ -184,6 +184,9 @@ namespace BelteMex.Operation {
                                 }
                                 break;
                             case MouseEventObject.MouseEventType.RotateAxis: {
+                                    if (ObjectOnHandle.OperationTarget == null) {
+                                        break;
+                                    }
                                     Vector3 operationPosition = ObjectOnHandle.OperationTarget.position + ObjectOnHandle.HitOffset;
                                     Plane plane = new Plane(ObjectOnHandle.OperationTarget.transform.forward, operationPosition);
                                     float radius = ObjectOnHandle.UseRadius ? ObjectOnHandle.Radius : Vector3.Distance(ObjectOnHandle.MouseDownHitPoint, operationPosition);

@@ -302,7 +302,7 @@ namespace BelteMex.PropertyDrawerLib
                         if (UseGameObject)
                             obj = CurrentComponent.gameObject;
                         else obj = CurrentComponent;
-                        return mi.Invoke(obj, p);
+                        return mi != null ? mi.Invoke(obj, p) : null;
                     }
                 }
             }

@@ -137,6 +137,10 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
                     return new Vector2();
                 case MethodCommandArgument.ArgType.Vector3:
                     return new Vector3();
+                case MethodCommandArgument.ArgType.Vector4:
+                    return new Vector4();
+                case MethodCommandArgument.ArgType.Color:
+                    return new Color();
                 default:
                     return null;
             }
