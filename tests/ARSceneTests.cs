@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J5..J11: scene 1 (card, Wukong, menu, info window, touch, labels) through the example's typed commands.
+    // Scene 1 (card, Wukong, menu, info window, touch, labels) through the example's typed commands.
     public class ARSceneTests : SceneTest
     {
         Menu menu;
@@ -33,7 +33,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_CardShowsTheModel_WukongCirclesTheStartOrFlies()
+        public void CardShowsTheModel_WukongCirclesTheStartOrFlies()
         {
             StartAR("wait 0.1");
             Vector3 fish = Find("Fish0").transform.localPosition;
@@ -63,7 +63,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_LostResetsEverything()
+        public void LostResetsEverything()
         {
             StartAR("card 1", "wait 6", "click Prompt", "drag 100 50", "lost");
             Assert.False(menu.IsShow);
@@ -87,7 +87,7 @@ namespace Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void J7_MenuButtonFliesWukongAndNarrates(bool newMoving)
+        public void MenuButtonFliesWukongAndNarrates(bool newMoving)
         {
             StartAR("card 99", "wait 1");
             wukong.NewMoveingOP = newMoving;
@@ -207,7 +207,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_TappingTheExclamationOpensItsWindow()
+        public void TappingTheExclamationOpensItsWindow()
         {
             StartAR("card 99", "wait 1", "click Btn2", "wait 8", "mouse 640 297", "wait 3");
             Assert.Contains("Chack", model.ExclamationAnim.Triggers);
@@ -222,7 +222,7 @@ namespace Tests
 
         // Biomass's window (5 pages): Next stops on the last page, Back on the first; Page shows a page whole; Close.
         [Fact]
-        public void J9_PagesStopAtTheEnds_PageShowsAll_CloseCloses()
+        public void PagesStopAtTheEnds_PageShowsAll_CloseCloses()
         {
             StartAR("wait 0.1");
             menu.PopWindow(5);
@@ -263,7 +263,7 @@ namespace Tests
 
         // One finger turns the model; a pinch zooms by the fingers' spread, held to 1..15.
         [Fact]
-        public void J10_DragTurns_PinchZoomsWithinOneToFifteen()
+        public void DragTurns_PinchZoomsWithinOneToFifteen()
         {
             StartAR("card 99", "wait 2", "drag 100 50", "wait 1");
             Assert.Equal(50 / 720f * 800, control.XAngle, 2);
@@ -305,7 +305,7 @@ namespace Tests
 
         // Labels on: shown, facing the camera, lines from their spots to them as the model turns; off again.
         [Fact]
-        public void J11_PromptTogglesLabelsThatFaceTheCamera()
+        public void PromptTogglesLabelsThatFaceTheCamera()
         {
             StartAR("card 99", "wait 2", "click Prompt", "drag 100 50", "wait 0.3");
             Assert.True(menu.PromptOn);

@@ -7,7 +7,7 @@ namespace Tests
 {
     public class AppUtilityTests : LibraryTest
     {
-        // J20: an installed app is launched; a missing one gives false and launches nothing.
+        // An installed app is launched; a missing one gives false and launches nothing.
         [Fact]
         public void InvokeApp_LaunchesOnlyInstalledApps()
         {
@@ -27,7 +27,7 @@ namespace Tests
             }
         }
 
-        // J21: the version shows (and the GUILayer turns on) only while Ctrl, W and Left are all held.
+        // The version shows (and the GUILayer turns on) only while Ctrl, W and Left are all held.
         [Fact]
         public void ShowVersion_OnlyWithCtrlWLeftHeld()
         {
@@ -50,7 +50,7 @@ namespace Tests
             Assert.True(layer.enabled);
         }
 
-        // J22: hue sectors -1..6 (mid-sector, S = V = 1), then grey for S = 0 and black for V = 0.
+        // Hue sectors -1..6 (mid-sector, S = V = 1), then grey for S = 0 and black for V = 0.
         [Theory]
         [InlineData(-1f / 12, 1, 1, 1, 0, 0.5f)]
         [InlineData(1f / 12, 1, 1, 1, 0.5f, 0)]

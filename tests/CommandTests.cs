@@ -34,7 +34,7 @@ namespace Tests
             return new MethodCommand { CurrentComponent = on, UseGameObject = useGameObject, TargetMethod = method, MethodInfo = info, GenericTypes = new string[0], Arguments = arguments };
         }
 
-        // J18: an ObjectCommand runs its commands as the menu buttons' do: a value, a function's return, the GameObject.
+        // An ObjectCommand runs its commands as the menu buttons' do: a value, a function's return, the GameObject.
         [Fact]
         public void ObjectCommand_InvokesEveryCommand()
         {
@@ -151,7 +151,7 @@ namespace Tests
             return node.Valid;
         }
 
-        // J19: a constructor node bound to Vector3(x, y, z) with data nodes; its clone is independent.
+        // A constructor node bound to Vector3(x, y, z) with data nodes; its clone is independent.
         [Fact]
         public void ConstructorNode_BindsValidatesInvokesAndClones()
         {

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Tests
 {
-    // Base of the library tests (J12..J22): an ad-hoc scene, frames, and the host state put back after each test.
+    // Base of the library tests: an ad-hoc scene, frames, and the host state put back after each test.
     public abstract class LibraryTest : IDisposable
     {
         const int AdHocScene = 90;

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J1, J2 and the licence rules: scene 0's ValidateController against the licence server stand-in (which refuses every key).
+    // The licence check and its rules: scene 0's ValidateController against the licence server stand-in (which refuses every key).
     public class LicenceTests : SceneTest
     {
         const string Choice = "OnShowQRCodeButton NoUse None";
@@ -19,7 +19,7 @@ namespace Tests
         const string TrialRefused = "OnShowLicenseKeyError ExceedTrailExpirationDate OKCancel";
 
         [Fact]
-        public void J1_LaunchOffersTheChoiceAndSendsTheScannedKey()
+        public void LaunchOffersTheChoiceAndSendsTheScannedKey()
         {
             StartLoading();
             Assert.True(DialogsUntil(2));
@@ -162,7 +162,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_UserValiateTakesAQrKeyOnly()
+        public void UserValiateTakesAQrKeyOnly()
         {
             StartLoading();
             Check.AutoStart = false;

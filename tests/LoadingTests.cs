@@ -5,12 +5,12 @@ using Xunit;
 
 namespace Tests
 {
-    // J3, J4: scene 0's LoadingSence (and the AR scene's Control for escape).
+    // Scene 0's LoadingSence (and the AR scene's Control for escape).
     public class LoadingTests : SceneTest
     {
         // The job's own entry, LoadSec (the licence check itself can't pass here).
         [Fact]
-        public void J3_LoadSecFillsTheBar_CoversAndLoadsTheARScene()
+        public void LoadSecFillsTheBar_CoversAndLoadsTheARScene()
         {
             StartLoading();
             Image bar = Get<Image>("LoadPanel");
@@ -64,7 +64,7 @@ namespace Tests
         [Theory]
         [InlineData(0)]
         [InlineData(1)]
-        public void J4_EscapeShowsTheHint_TwiceQuits(int scene)
+        public void EscapeShowsTheHint_TwiceQuits(int scene)
         {
             Host.Start(scene);
             CanvasGroup hint = Get<CanvasGroup>("QuitHint");

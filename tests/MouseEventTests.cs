@@ -60,7 +60,7 @@ namespace Tests
             Mouse(to, false);
         }
 
-        // J17: press, drag and release move the ball in the plane facing the camera, under the cursor.
+        // Press, drag and release move the ball in the plane facing the camera, under the cursor.
         [Fact]
         public void Drag_MovesTheObjectUnderTheCursor()
         {

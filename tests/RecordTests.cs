@@ -19,7 +19,7 @@ namespace Tests
             Directory.Delete(folder, true);
         }
 
-        // J12: the record comes back from its XML file (SaveRecord writes "AA" into every s left empty).
+        // The record comes back from its XML file (SaveRecord writes "AA" into every s left empty).
         [Fact]
         public void SaveThenLoad_GivesTheRecordBack()
         {

@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace Tests
 {
-    // Base of the scene tests (J1..J11): a fresh data folder and licence server, the example's scenes, the dialogs shown.
+    // Base of the scene tests: a fresh data folder and licence server, the example's scenes, the dialogs shown.
     public abstract class SceneTest : IDisposable
     {
         protected readonly WebServer Server = new WebServer(Scenes.AesKey);

@@ -8,7 +8,7 @@ namespace Tests
 {
     public class TweenTests : LibraryTest
     {
-        // J13: the Tween component moves a RectTransform, colours an Image and scales any other Transform.
+        // The Tween component moves a RectTransform, colours an Image and scales any other Transform.
         [Fact]
         public void TweenComponent_RunsItsThreeTargetKinds()
         {

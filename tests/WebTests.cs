@@ -40,7 +40,7 @@ namespace Tests
             Assert.True(FramesUntil(() => replies.Count >= count), "no reply");
         }
 
-        // J14: the licence scene's settings (POST by token, encrypted, with a time-out) against the server stand-in.
+        // The licence scene's settings (POST by token, encrypted, with a time-out) against the server stand-in.
         [Fact]
         public void RegisterLoginLogout_ThroughTheServer()
         {
@@ -143,7 +143,7 @@ namespace Tests
             }
         }
 
-        // J15: builder -> parser gives the same collections back, escapes and nesting included; other objects don't encode.
+        // Builder -> parser gives the same collections back, escapes and nesting included; other objects don't encode.
         [Fact]
         public void Json_RoundTrip_KeepsEscapesAndNesting()
         {
@@ -202,7 +202,7 @@ namespace Tests
             Assert.Null(result);
         }
 
-        // J16: the installation's wrapped keys unwrap to their plain keys; config 1 (32-byte key, 256-bit block, random IV).
+        // The installation's wrapped keys unwrap to their plain keys; config 1 (32-byte key, 256-bit block, random IV).
         [Fact]
         public void Config1_WithTheUnwrappedWebKey_RoundTrips()
         {
