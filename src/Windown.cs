@@ -587,8 +587,7 @@ public class Windown : MonoBehaviour
     IEnumerator AudioIE;
     IEnumerator PlayingAudioIE()
     {
-        AudioClip[] AudioClip = new AudioClip[WindowWord[Val].Word[PageNum].WordAudio.Length];
-        AudioClip = WindowWord[Val].Word[PageNum].WordAudio;
+        AudioClip[] AudioClip = WindowWord[Val].Word[PageNum].WordAudio;
 
         foreach (AudioClip AC in AudioClip)
         {

@@ -329,12 +329,11 @@ public class WuKong : MonoBehaviour {
 		
 		
 		Vector3[] Pathtemp = new Vector3[path.Length];
-		Vector3[] PathPos = new Vector3[path.Length];
 		for (int i = 0; i < path.Length; i++) {
 			Pathtemp[i] = path[i].localPosition;
 		}
 		
-		PathPos = PathControlPointGenerator(Pathtemp);
+		Vector3[] PathPos = PathControlPointGenerator(Pathtemp);
 
 		tp = this.CreateTween(3, (o, t, s) => {
 			if (WuKon.localPosition.y > 2) {
@@ -521,7 +520,7 @@ public class WuKong : MonoBehaviour {
 			} else {
 				float val = 0;
 				for (int i = 1; i < path_1.Length; i++) {
-					val = (float) i / path_1.LongLength;
+					val = (float) i / path_1.Length;
 					path_1[i].localPosition =
 						Vector3.Lerp(path_1[0].localPosition, WukonTraget[st].localPosition, val);
 					Vector3 NowPos = path_1[i].localPosition;
@@ -571,7 +570,6 @@ public class WuKong : MonoBehaviour {
 			yield break;
 		}
 		
-		PathPos = null;
 		PathPos = new Vector3[path_2.Length];
 		for (int i = 0; i < path_2.Length; i++) {
 			PathPos[i] = path_2[i].localPosition;
@@ -746,7 +744,6 @@ public class WuKong : MonoBehaviour {
 
 		while (true) {
 			con %= 2;
-			Pos = new Vector3[NuclearPath.Length];
 
 			if (con == 0) {
 				LOOKT = NuclearPath[2];
@@ -908,8 +905,8 @@ public class WuKong : MonoBehaviour {
 
 	private static Vector3 Interp(Vector3[] pts, float t) {
 		int numSections = pts.Length - 3;
-		int currPt = Mathf.Min(Mathf.FloorToInt(t * (float) numSections), numSections - 1);
-		float u = t * (float) numSections - (float) currPt;
+		int currPt = Mathf.Min(Mathf.FloorToInt(t * numSections), numSections - 1);
+		float u = t * numSections - currPt;
 
 		Vector3 a = pts[currPt];
 		Vector3 b = pts[currPt + 1];
