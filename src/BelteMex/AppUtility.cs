@@ -60,7 +60,7 @@ namespace BelteMex
             if (script != null && method != null && method != string.Empty)
                 return (T)(object)Delegate.CreateDelegate(typeof(T), script, method);
             else
-                return (T)((object)null);
+                return null;
         }
         public static Delegate MakeDelegate(Type delegateType, UnityEngine.Object script, string method)
         {

@@ -29,21 +29,21 @@ namespace BelteMex.Operation {
             Ray ray_touch = TargetCamera.ScreenPointToRay(Input.mousePosition);
             Collider[] colliders = obj.GetComponents<Collider>();
             RaycastHit rayhit, _rayhit = new RaycastHit();
-            bool flag = false;
+            bool anyHit = false;
             foreach (var c in colliders) {
                 if (c.Raycast(ray_touch, out rayhit, float.MaxValue)) {
-                    if (flag) {
+                    if (anyHit) {
                         if (_rayhit.distance > rayhit.distance) {
                             _rayhit = rayhit;
                         }
                     }
                     else {
-                        flag = true;
+                        anyHit = true;
                         _rayhit = rayhit;
                     }
                 }
             }
-            if (flag) {
+            if (anyHit) {
                 IsMouseDown = true;
                 ObjectOnHandle = obj;
                 ObjectOnHandle.MouseDownHitPoint = _rayhit.point;
